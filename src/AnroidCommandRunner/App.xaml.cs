@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace AnroidCommandRunner
+{
+    public partial class App
+    {
+    }
+}
