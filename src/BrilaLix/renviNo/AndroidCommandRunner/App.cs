@@ -134,11 +134,11 @@ namespace BrilaLix.renviNo.AndroidCommandRunner
                         // taskbar button.
                         if (BrilaLix.renviNo.Common.Oem.Instance.IsHideMessageBoxIconInTaskBar)
                         {
-                            System.Windows.Forms.MessageBox.Show(new System.Windows.Forms.Form(), Strings.GetLocalizedString("COMMANDS_ERROR_TEXT") + i, Strings.GetLocalizedString("ERROR_TEXT "));
+                            System.Windows.Forms.MessageBox.Show(new System.Windows.Forms.Form(), Strings.GetLocalizedString("COMMANDS_ERROR_TEXT") + i, Strings.GetLocalizedString("ERROR_TEXT"));
                         }
                         else
                         {
-                            System.Windows.Forms.MessageBox.Show(Strings.GetLocalizedString("COMMANDS_ERROR_TEXT") + i, Strings.GetLocalizedString("ERROR_TEXT "));
+                            System.Windows.Forms.MessageBox.Show(Strings.GetLocalizedString("COMMANDS_ERROR_TEXT") + i, Strings.GetLocalizedString("ERROR_TEXT"));
                         }
                         Logger.Error("error while executing command.." + VMCommand.COMMAND[i]);
                         // On failure the emulator is quit whether or not this tool started it, the

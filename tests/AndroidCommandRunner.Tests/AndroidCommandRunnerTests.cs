@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using BrilaLix.renviNo.Common;
+using Microsoft.Win32;
+using Xunit;
+
+namespace BrilaLix.renviNo.AndroidCommandRunner.Tests
+{
+    public class AndroidCommandRunnerTests : IClassFixture<EmulatorFixture>
+    {
+        [Fact]
+        public void PlayerLockIsTakenWhenFreeAndReportedWhileHeld()
+        {
+            Mutex m = null;
+            Assert.False(Utils.IsAlreadyRunning(Common.Strings.GetPlayerLockName("Android"), ref m));
+            Assert.NotNull(m);
+
+            Mutex second = null;
+            Assert.True(Utils.IsAlreadyRunning(Common.Strings.GetPlayerLockName("Android"), ref second));
+            Assert.Null(second);
+            m.Close();
+        }
+
+        [Fact]
+        public void RegistryManagerReadsInstallDirAndPortsOfEveryVm()
+        {
+            using (var guest = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\BrilaLix\renviNo\Guests\Android"))
+            {
+                Assert.Equal(EmulatorFixture.InstallDir, RegistryManager.Instance.InstallDir);
+                Assert.Equal(guest.GetValue("FrontendServerPort"), RegistryManager.Instance.mVmKeys["ANDROID"].FrontendServerPort);
+                Assert.Equal(guest.GetValue("GuestServerPort"), RegistryManager.Instance.mVmKeys["android"].GuestServerPort);
+            }
+            Assert.Throws<KeyNotFoundException>(() => RegistryManager.Instance.mVmKeys["Unknown"]);
+        }
+
+        [Fact]
+        public void GuestThatIsNotStartedAnswersNothing()
+        {
+            Assert.Null(VmCmdHandler.RunCommand("ping", "Android_1"));
+        }
+
+        [Fact]
+        public void EveryKeyTheToolUsesHasTextAndAnUnknownKeyComesBackAsItself()
+        {
+            foreach (var key in new[] { "TOOL_SUCCESS_TEXT", "SUCCESS_TEXT", "LAUNCHING_BRILALIX_TEXT", "RUNNING_COMMANDS_TEXT", "COMMANDS_ERROR_TEXT", "ERROR_TEXT", "QuittingText" })
+            {
+                Assert.NotEqual(key, Locale.Strings.GetLocalizedString(key));
+            }
+            Assert.Equal("NO_SUCH_KEY", Locale.Strings.GetLocalizedString("NO_SUCH_KEY"));
+        }
+
+        [Fact]
+        public void LoggerAppendsInfoAndErrorLinesToItsFile()
+        {
+            var logFile = Path.GetTempFileName();
+            Logger.InitLog(logFile, "tests", false);
+            Logger.Info("first message");
+            Logger.Error("second message");
+            Logger.InitLog(null, null, false);
+
+            var lines = File.ReadAllLines(logFile);
+            Assert.Equal(2, lines.Length);
+            Assert.Contains("tests INFO: first message", lines[0]);
+            Assert.Contains("tests ERROR: second message", lines[1]);
+        }
+    }
+}
