@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using BrilaLix.renviNo.Common;
+using BrilaLix.renviNo.Common.HTTP;
 using Microsoft.Win32;
 using Xunit;
 
@@ -39,6 +40,34 @@ namespace BrilaLix.renviNo.AndroidCommandRunner.Tests
         public void GuestThatIsNotStartedAnswersNothing()
         {
             Assert.Null(VmCmdHandler.RunCommand("ping", "Android_1"));
+        }
+
+        [Fact]
+        public void EveryCommandRunsInTheStartedGuest()
+        {
+            Assert.NotNull(VmCmdHandler.RunCommand("ping", "Android"));
+            foreach (var command in VMCommand.COMMAND)
+            {
+                Assert.Equal(0, String.Compare(VmCmdHandler.RunCommand(command, "Android"), "ok", true));
+            }
+        }
+
+        [Fact]
+        public void ZygoteStopsAndStartsThroughTheFrontendServer()
+        {
+            foreach (var path in new[] { "stopzygote", "startzygote" })
+            {
+                var url = String.Format("http://127.0.0.1:{0}/{1}", RegistryManager.Instance.mVmKeys["Android"].FrontendServerPort, path);
+                var data = new Dictionary<string, string>();
+                data.Add("vmName", "Android");
+                Assert.Equal("ok", Client.Post(url, data, null, false, "Android"));
+            }
+        }
+
+        [Fact]
+        public void CommandTheGuestRejectsDoesNotAnswerOk()
+        {
+            Assert.NotEqual(0, String.Compare(VmCmdHandler.RunCommand("clearappdata", "Android"), "ok", true));
         }
 
         [Fact]
