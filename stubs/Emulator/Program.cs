@@ -50,9 +50,10 @@ namespace BrilaLix.renviNo.Emulator
         {
             Mutex m = null;
             Utils.IsAlreadyRunning(Common.Strings.GetPlayerLockName(VmName), ref m);
+            var vm = RegistryManager.Instance.mVmKeys[VmName];
             var listener = new HttpListener();
-            listener.Prefixes.Add(String.Format("http://127.0.0.1:{0}/", RegistryManager.Instance.mVmKeys[VmName].FrontendServerPort));
-            listener.Prefixes.Add(String.Format("http://127.0.0.1:{0}/", RegistryManager.Instance.mVmKeys[VmName].GuestServerPort));
+            listener.Prefixes.Add(String.Format("http://127.0.0.1:{0}/", vm.FrontendServerPort));
+            listener.Prefixes.Add(String.Format("http://127.0.0.1:{0}/", vm.GuestServerPort));
             listener.Start();
             string path;
             do
