@@ -59,7 +59,14 @@ namespace BrilaLix.renviNo.AndroidCommandRunner
 
         private static void Worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // Reached after DoWork returns normally; failure paths exit the process before this.
+            // Reached when DoWork returns or throws; a failed command or a guest that does not
+            // answer exits the process before this.
+            if (e.Error != null)
+            {
+                Logger.Error("error while running commands.." + e.Error.ToString());
+                System.Windows.Forms.MessageBox.Show(e.Error.Message, Strings.GetLocalizedString("ERROR_TEXT"));
+                System.Environment.Exit(-1);
+            }
             System.Windows.Forms.MessageBox.Show(Strings.GetLocalizedString("TOOL_SUCCESS_TEXT"), Strings.GetLocalizedString("SUCCESS_TEXT"));
             System.Environment.Exit(0);
         }
@@ -181,13 +188,15 @@ namespace BrilaLix.renviNo.AndroidCommandRunner
                 string sFilePath = System.IO.Path.Combine(RegistryManager.Instance.InstallDir, "HD-Quit.exe");
                 Logger.Info(string.Format("path to start launcher = {0}", sFilePath));
 
-                Process process = new Process();
-                process.StartInfo.FileName = sFilePath;
-                process.StartInfo.Arguments = "-h";
-                process.StartInfo.UseShellExecute = false;
-                process.StartInfo.CreateNoWindow = true;
-                process.Start();
-                process.WaitForExit();
+                using (Process process = new Process())
+                {
+                    process.StartInfo.FileName = sFilePath;
+                    process.StartInfo.Arguments = "-h";
+                    process.StartInfo.UseShellExecute = false;
+                    process.StartInfo.CreateNoWindow = true;
+                    process.Start();
+                    process.WaitForExit();
+                }
             }
             catch (Exception e)
             {
@@ -243,13 +252,15 @@ namespace BrilaLix.renviNo.AndroidCommandRunner
                 string sFilePath = System.IO.Path.Combine(RegistryManager.Instance.InstallDir, s_RunAppFileName);
                 Logger.Info(string.Format("path to start launcher = {0}", sFilePath));
 
-                Process process = new Process();
-                process.StartInfo.FileName = sFilePath;
-                process.StartInfo.Arguments = "-h";
-                process.StartInfo.UseShellExecute = false;
-                process.StartInfo.CreateNoWindow = true;
-                process.Start();
-                process.WaitForExit();
+                using (Process process = new Process())
+                {
+                    process.StartInfo.FileName = sFilePath;
+                    process.StartInfo.Arguments = "-h";
+                    process.StartInfo.UseShellExecute = false;
+                    process.StartInfo.CreateNoWindow = true;
+                    process.Start();
+                    process.WaitForExit();
+                }
             }
             catch (Exception e)
             {
