@@ -73,10 +73,8 @@ namespace BrilaLix.renviNo.AndroidCommandRunner
 
         static void worker_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
-            var usserState = (string)e.UserState;
-            var progreses = e.ProgressPercentage;
-            window.mProgressBarText.Text = usserState;
-            window.mProgressBar.Value = progreses;
+            window.mProgressBarText.Text = (string)e.UserState;
+            window.mProgressBar.Value = e.ProgressPercentage;
         }
 
         static void worker_DoWork(object sender, DoWorkEventArgs e)
