@@ -80,11 +80,11 @@ namespace BrilaLix.renviNo.AndroidCommandRunner
         static void worker_DoWork(object sender, DoWorkEventArgs e)
         {
             var vmName = "Android";
-            var p = ((BackgroundWorker)sender);
+            var backgroundWorker = (BackgroundWorker)sender;
 
             // check for multi instances, since HD-Player is launching it self
             Mutex m = null;
-            bool IsLaunchBSTDone = false;
+            bool isLaunchBrilaLixDone = false;
             // Holding the player lock name means the emulator is already up; this tool then leaves
             // it running at the end.
             bool isAlreadyRunning = Utils.IsAlreadyRunning(Common.Strings.GetPlayerLockName(vmName), ref m);
@@ -96,14 +96,14 @@ namespace BrilaLix.renviNo.AndroidCommandRunner
                 m = null;
             }
 
-            p.ReportProgress(10, Strings.GetLocalizedString("LAUNCHING_BRILALIX_TEXT"));
+            backgroundWorker.ReportProgress(10, Strings.GetLocalizedString("LAUNCHING_BRILALIX_TEXT"));
             if (!isAlreadyRunning)
             {
                 // Blocks until the launcher process exits; a false return only means the launcher
                 // could not be started.
                 if (LaunchBrilaLix())
                 {
-                    IsLaunchBSTDone = true;
+                    isLaunchBrilaLixDone = true;
                     Logger.Info("Successfully Launched AppPlayer");
                 }
             }
@@ -119,12 +119,12 @@ namespace BrilaLix.renviNo.AndroidCommandRunner
                 Environment.Exit(-1);
             }
 
-            p.ReportProgress(20, Strings.GetLocalizedString("RUNNING_COMMANDS_TEXT"));
+            backgroundWorker.ReportProgress(20, Strings.GetLocalizedString("RUNNING_COMMANDS_TEXT"));
             for (var i = 0; i < VMCommand.COMMAND.Length; i++)
             {
                 // Scales by loop index, so the bar reads 0, 20 and 40 for the three commands
                 // before jumping to 80 after the loop.
-                p.ReportProgress(20 * i, Strings.GetLocalizedString("RUNNING_COMMANDS_TEXT"));
+                backgroundWorker.ReportProgress(20 * i, Strings.GetLocalizedString("RUNNING_COMMANDS_TEXT"));
 
                 // Empty entries in the command list are skipped rather than sent.
                 if (!string.IsNullOrEmpty(VMCommand.COMMAND[i]))
@@ -160,19 +160,19 @@ namespace BrilaLix.renviNo.AndroidCommandRunner
             // Pause after the last command before the runtime is restarted.
             System.Threading.Thread.Sleep(2000);
 
-            p.ReportProgress(80, Strings.GetLocalizedString("QuittingText"));
+            backgroundWorker.ReportProgress(80, Strings.GetLocalizedString("QuittingText"));
 
             //Restart Zygote
             StopZygote(vmName);
             StartZygote(vmName);
             // The emulator is quit only if this run launched it, leaving a user's existing session
             // open.
-            if (IsLaunchBSTDone)
+            if (isLaunchBrilaLixDone)
             {
                 ExitBrilaLix();
             }
-            p.ReportProgress(100, Strings.GetLocalizedString("QuittingText"));
-            p.CancelAsync();
+            backgroundWorker.ReportProgress(100, Strings.GetLocalizedString("QuittingText"));
+            backgroundWorker.CancelAsync();
         }
 
         /// <summary>
