@@ -46,7 +46,6 @@ namespace BrilaLix.renviNo.AndroidCommandRunner
         {
             Logger.InitLog(null, null, false);
             worker = new BackgroundWorker {WorkerReportsProgress = true, WorkerSupportsCancellation = true};
-            worker.WorkerReportsProgress = true;
             worker.DoWork += new DoWorkEventHandler(worker_DoWork);
             worker.ProgressChanged += new ProgressChangedEventHandler(worker_ProgressChanged);
             worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(Worker_RunWorkerCompleted);
@@ -54,8 +53,6 @@ namespace BrilaLix.renviNo.AndroidCommandRunner
             // report.
             window.Dispatcher.Invoke(new Action(() => worker.RunWorkerAsync()), new object[] { });
         }
-
-        static Action s_Action;
 
         private static void Worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
