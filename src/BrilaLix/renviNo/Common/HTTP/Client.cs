@@ -24,7 +24,7 @@ namespace BrilaLix.renviNo.Common.HTTP
                 }
                 var body = Encoding.UTF8.GetBytes(String.Join("&", fields));
 
-                var request = (HttpWebRequest)WebRequest.Create(url);
+                var request = WebRequest.Create(url);
                 request.Method = "POST";
                 request.ContentType = "application/x-www-form-urlencoded";
                 if (headers != null)
